@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.UI;
+using System.Web;
+using System.Collections;
+using System.Web.UI.HtmlControls;
+
+
+namespace CoolServerControl.CoolControlBase
+{
+    /// <summary>
+    /// Base for script controls that ship embedded jQuery and date scripts. Subclasses supply their
+    /// descriptor properties, extra script references and stylesheet resource names.
+    /// </summary>
+    public abstract class CoolControlBaseClass:ScriptControl
+    {
+
+        protected IList<string> cssReferenceList;
+        protected abstract void AddScriptDescriptors(ScriptControlDescriptor descriptor);
+        protected abstract void AddScriptReferences(IList<ScriptReference> scriptReferenceList);
+        protected abstract void AddCssReferences(IList<string> cssReferenceList);
+
+        public CoolControlBaseClass()
+        {
+            cssReferenceList = new List<string>();
+        }
+
+        protected override IEnumerable<ScriptReference> GetScriptReferences()
+        {
+
+            IList<ScriptReference> list = new List<ScriptReference>();
+
+            // The common scripts are added before the subclass's own references, so the control
+            // script loads after jQuery and can rely on it.
+            var reference1 = new ScriptReference("CoolServerControl.Js.common.jquery-1.9.1.min.js", GetType().Assembly.FullName);
+            list.Add(reference1);
+
+            var reference2 = new ScriptReference("CoolServerControl.Js.common.jquery-migrate-1.2.1.js", GetType().Assembly.FullName);
+            list.Add(reference2);
+
+            var reference3 = new ScriptReference("CoolServerControl.Js.common.date.js", GetType().Assembly.FullName);
+            list.Add(reference3);
+                        
+            AddScriptReferences(list);
+
+            return list.ToArray<ScriptReference>();
+        }
+
+        protected override IEnumerable<ScriptDescriptor> GetScriptDescriptors()
+        {
+            // The client type name is this control's full .NET type name, so the client script
+            // must register a class under that same name.
+            var descriptor = new ScriptControlDescriptor(this.GetType().FullName, ClientID);
+            AddScriptDescriptors(descriptor);
+            yield return descriptor;
+        }
+
+        protected void RegisterCssReferences()
+        {
+            Type controlType = this.GetType();
+            ClientScriptManager cs = Page.ClientScript;
+
+            AddCssReferences(cssReferenceList);
+
+            (cssReferenceList as List<string>).ForEach(current =>
+            {
+                string webResourceUrl = cs.GetWebResourceUrl(controlType, current);
+                // An empty script block is registered under the resource name. Its only visible
+                // effect is to claim that key for this control type.
+                cs.RegisterClientScriptBlock(controlType, current, string.Empty, false);
+               
+                HtmlLink htmlLink = new HtmlLink();
+                htmlLink.Href = webResourceUrl;
+                htmlLink.Attributes.Add("type", "text/css");
+                htmlLink.Attributes.Add("rel","stylesheet");
+                
+                // A link is added to the page header for every resource each time this runs, so
+                // the page needs a runat="server" head or Header is null.
+                this.Page.Header.Controls.Add(htmlLink);
+            });
+
+        }
+
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Linq;
+using System.Xml;
+using System.Globalization;
+
+namespace CoolServerControl
+{
+    public class CoolProgressBarStatus
+    {
+        public DateTime StartTime { get; set; }
+        public int TotalCount { get; set; }
+        public int ProcessedCount { get; set; }
+
+        //Exception Case , totalcount == 0 ,return divide zero .
+        public double ProcessedPercentage
+        {
+            // If TotalCount is 0, the double division gives Infinity or NaN instead of throwing.
+            // Example: 37 of 120 gives 30.83.
+            get
+            {
+                return Math.Round(Convert.ToDouble(ProcessedCount) / TotalCount * 100, 2, MidpointRounding.AwayFromZero);
+            }
+        }
+
+        /// <summary>
+        /// The Elapsed Time
+        /// </summary>
+        public TimeSpan ElapsedTime
+        {
+            get
+            {
+                DateTime startTime = StartTime;
+                return DateTime.Now.Subtract(startTime);
+            }
+            set { }
+        }
+
+        public string ElapsedTimeStr
+        {
+            get
+            {
+                // Only the hours component is shown, so days are dropped. For example, 1 day 2 h 3
+                // min 4 s displays as "02:03:04".
+                return (ElapsedTime.Hours < 10 ? "0" + ElapsedTime.Hours : ElapsedTime.Hours.ToString()) + ":" + (ElapsedTime.Minutes < 10 ? "0" + ElapsedTime.Minutes : ElapsedTime.Minutes.ToString()) + ":" + (ElapsedTime.Seconds < 10 ? "0" + ElapsedTime.Seconds : ElapsedTime.Seconds.ToString());
+            }
+        }
+        public string MsgText { get; set; }
+
+        public string MsgInJson { get; set; }
+
+        public CoolProgressBarStatus() { }
+
+        public CoolProgressBarStatus(string startTimeStr, string datetimeFormat, int processedCount, int totalCount)
+        {
+            var startTime = StringToDateTime(startTimeStr, datetimeFormat);
+            setProperties(startTime, processedCount, totalCount, "", "");
+            // The default text is the rounded percentage, for example "30.83%".
+            MsgText = ProcessedPercentage + "%";
+        }
+
+        public CoolProgressBarStatus(string startTimeStr, string datetimeFormat, int processedCount, int totalCount, string text)
+        {
+            var startTime = StringToDateTime(startTimeStr, datetimeFormat);
+            setProperties(startTime, processedCount, totalCount, text, "");
+        }
+
+        public CoolProgressBarStatus(DateTime startTime, int processedCount, int totalCount)
+        {
+            setProperties(startTime, processedCount, totalCount, "", "");
+            MsgText = ProcessedPercentage + "%";
+        }
+
+        public CoolProgressBarStatus(DateTime startTime, int processedCount, int totalCount, string text)
+        {
+            setProperties(startTime, processedCount, totalCount, text, "");
+        }
+
+        private void setProperties(DateTime startTime, int processedCount, int totalCount, string text, string jsonMsg)
+        {
+            this.StartTime = startTime;
+            this.ProcessedCount = processedCount;
+            this.TotalCount = totalCount;
+            this.MsgText = text;
+            this.MsgInJson = jsonMsg;
+        }
+
+        public static DateTime StringToDateTime(string value, string format)
+        {
+            DateTime result = new DateTime();
+     
+            bool isOk = DateTime.TryParseExact(value, format, null, DateTimeStyles.None, out result);
+            if (!isOk)
+            {
+                // A value that fails to parse silently becomes the current local time, so no
+                // caller ever sees an exception from here.
+                result = DateTime.Now;
+            }
+
+            return result;
+        }
+
+        private void AddAttribute(XmlDocument doc,XmlNode node, string name, string value)
+        {
+            XmlAttribute attribute = doc.CreateAttribute(name);
+            attribute.Value = value;
+            node.Attributes.Append(attribute);
+        }
+
+        public XmlDocument Serialize()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<status></status>");
+            AddAttribute(doc, doc.DocumentElement, "percent", ProcessedPercentage.ToString());
+            AddAttribute(doc, doc.DocumentElement, "totalCount", TotalCount.ToString());
+            AddAttribute(doc, doc.DocumentElement, "processedCount", ProcessedCount.ToString());
+                if (!String.IsNullOrEmpty(MsgText))
+                {
+                    AddAttribute(doc, doc.DocumentElement, "text", MsgText.ToString());
+                }
+
+            // Only the short time of day is sent, so the date part of StartTime is lost.
+            AddAttribute(doc, doc.DocumentElement, "starttime", StartTime.ToShortTimeString());
+            AddAttribute(doc, doc.DocumentElement, "elapsedtime", ElapsedTimeStr.ToString());
+            // MsgInJson must not be null here, or ToString throws. The constructors with arguments
+            // always set it to "".
+            AddAttribute(doc, doc.DocumentElement, "msgInJson", MsgInJson.ToString());
+
+            return doc;
+        }
+    }
+}
