@@ -129,7 +129,7 @@ namespace CoolServerControl
         /// </summary>
         [DefaultValue(1000)] // Internal resaons. ie: databindingsource
         [Browsable(true)] // .Net 2.0/3.5 Style
-        public int Interval { get; set; }
+        public int Interval { get; set; } = 1000;
 
         /// <summary>
         /// progress bar label layout .  user can put layout below or inner
@@ -308,8 +308,11 @@ namespace CoolServerControl
             get
             {
                 ClientScriptManager cs = this.Page.ClientScript;
-                // Always returns the embedded image URL. A value assigned through the setter is
-                // stored in imgUrl but never read here.
+                // A page's own image, set through the setter, wins over the embedded default.
+                if (!String.IsNullOrEmpty(imgUrl))
+                {
+                    return imgUrl;
+                }
                 return cs.GetWebResourceUrl(this.GetType(), "CoolServerControl.Images.CoolProgressBar.progress-bg.gif");
             }
             set { imgUrl = value; }
@@ -365,7 +368,7 @@ namespace CoolServerControl
             descriptor.AddProperty("Interval", Interval);
             descriptor.AddProperty("LabelLayout", LabelLayout);
             descriptor.AddProperty("ProgressBarWidth", ProgressBarWidth);
-            descriptor.AddProperty("RequestUrl", RequestUrl);
+            descriptor.AddProperty("RequestUrl", ResolveUrl(RequestUrl)); // the browser can't resolve "~/".
             descriptor.AddProperty("BgImageUrl", BgImageUrl);
             descriptor.AddProperty("CompleteEvent", CompleteEvent);
             descriptor.AddProperty("CompleteBtnUrl", CompleteBtnUrl);
@@ -420,14 +423,13 @@ namespace CoolServerControl
         {
             string rtVal = "";
 
-            // Controls[0] throws if there are no child controls, so this must not run before
-            // OnLoad has added the hidden field at index 0.
-            if (Controls[0] != null && Controls[0].GetType() == typeof(HiddenField))
+            // Before OnLoad has added the hidden field at index 0 there are no children, and "" is returned.
+            if (Controls.Count > 0 && Controls[0].GetType() == typeof(HiddenField))
             {
                 string val = ((HiddenField)Controls[0]).Value;
-                // The expected format is "guid|start|end|total|processed". Empty entries are
-                // dropped, so an empty part shifts the count below 5 and every lookup returns "".
-                string[] vals = val.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                // The expected format is "guid|start|end|total|processed". The parts are positional,
+                // so an empty part stays in its place.
+                string[] vals = val.Split(new string[] { "|" }, StringSplitOptions.None);
 
                 if (vals.Length == 5)
                 {
@@ -593,8 +595,8 @@ namespace CoolServerControl
             sb.Append("(function(){var fn=function(){");
             sb.Append(string.Format("$get(\"{0}\").control.OnProgressBarStart();", this.ClientID));
             sb.Append("Sys.Application.remove_load(fn);};Sys.Application.add_load(fn);})();");
-            // A fixed key means that registering twice in one request adds the script only once.
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "ProgressBarStart", sb.ToString(), true);
+            // One key per control: registering twice in one request adds the script only once.
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "ProgressBarStart" + this.ClientID, sb.ToString(), true);
         }
     }
 

@@ -39,9 +39,9 @@ namespace CoolServerControl
         {
             get
             {
-                // Only the hours component is shown, so days are dropped. For example, 1 day 2 h 3
-                // min 4 s displays as "02:03:04".
-                return (ElapsedTime.Hours < 10 ? "0" + ElapsedTime.Hours : ElapsedTime.Hours.ToString()) + ":" + (ElapsedTime.Minutes < 10 ? "0" + ElapsedTime.Minutes : ElapsedTime.Minutes.ToString()) + ":" + (ElapsedTime.Seconds < 10 ? "0" + ElapsedTime.Seconds : ElapsedTime.Seconds.ToString());
+                // The first part is the whole hours elapsed: 1 day 2 h 3 min 4 s displays as "26:03:04".
+                int hours = (int)ElapsedTime.TotalHours;
+                return (hours < 10 ? "0" + hours : hours.ToString()) + ":" + (ElapsedTime.Minutes < 10 ? "0" + ElapsedTime.Minutes : ElapsedTime.Minutes.ToString()) + ":" + (ElapsedTime.Seconds < 10 ? "0" + ElapsedTime.Seconds : ElapsedTime.Seconds.ToString());
             }
         }
         public string MsgText { get; set; }
@@ -121,9 +121,8 @@ namespace CoolServerControl
             // Only the short time of day is sent, so the date part of StartTime is lost.
             AddAttribute(doc, doc.DocumentElement, "starttime", StartTime.ToShortTimeString());
             AddAttribute(doc, doc.DocumentElement, "elapsedtime", ElapsedTimeStr.ToString());
-            // MsgInJson must not be null here, or ToString throws. The constructors with arguments
-            // always set it to "".
-            AddAttribute(doc, doc.DocumentElement, "msgInJson", MsgInJson.ToString());
+            // MsgInJson is null for a status made with the parameterless constructor: it is written as "".
+            AddAttribute(doc, doc.DocumentElement, "msgInJson", MsgInJson ?? "");
 
             return doc;
         }
