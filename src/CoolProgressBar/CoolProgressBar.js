@@ -85,4 +85,4 @@ $.each(["Width", "Height", "ProgressBarGuid", "ClassName", "DefaultEmptyText", "
 
 CoolServerControl.CoolProgressBar.registerClass("CoolServerControl.CoolProgressBar", Sys.UI.Control);
 
-if (typeof (Sys) !== "undefined") Sys.Application.notifyScriptLoaded();
+Sys.Application.notifyScriptLoaded();
