@@ -11,13 +11,13 @@ namespace CoolServerControl
         public int TotalCount { get; set; }
         public int ProcessedCount { get; set; }
 
-        //Exception Case , totalcount == 0 ,return divide zero .
+        //Exception Case , totalcount == 0 : nothing is left to process, so it is 100 percent.
         public double ProcessedPercentage
         {
-            // If TotalCount is 0, the double division gives Infinity or NaN instead of throwing.
             // Example: 37 of 120 gives 30.83.
             get
             {
+                if (TotalCount == 0) return 100;
                 return Math.Round(Convert.ToDouble(ProcessedCount) / TotalCount * 100, 2, MidpointRounding.AwayFromZero);
             }
         }

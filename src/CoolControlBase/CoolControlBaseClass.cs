@@ -65,9 +65,10 @@ namespace CoolServerControl.CoolControlBase
 
             (cssReferenceList as List<string>).ForEach(current =>
             {
+                // An empty script block is registered under the resource name to claim that key for
+                // this control type, so a second control of the type on the page adds no second link.
+                if (cs.IsClientScriptBlockRegistered(controlType, current)) return;
                 string webResourceUrl = cs.GetWebResourceUrl(controlType, current);
-                // An empty script block is registered under the resource name. Its only visible
-                // effect is to claim that key for this control type.
                 cs.RegisterClientScriptBlock(controlType, current, string.Empty, false);
                
                 HtmlLink htmlLink = new HtmlLink();
@@ -75,8 +76,8 @@ namespace CoolServerControl.CoolControlBase
                 htmlLink.Attributes.Add("type", "text/css");
                 htmlLink.Attributes.Add("rel","stylesheet");
                 
-                // A link is added to the page header for every resource each time this runs, so
-                // the page needs a runat="server" head or Header is null.
+                // A link is added to the page header once per resource, so the page needs a
+                // runat="server" head or Header is null.
                 this.Page.Header.Controls.Add(htmlLink);
             });
 
