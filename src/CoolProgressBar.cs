@@ -37,7 +37,7 @@ namespace CoolServerControl
         /// <summary>
         /// completed event delegate declare.
         /// </summary>
-        private Completed c;
+        private Completed completedHandlers;
 
         #region ProgressBarGUID
 
@@ -61,28 +61,28 @@ namespace CoolServerControl
             {
                 // Lock-free add. The combined delegate is stored only if the field still holds the
                 // value it was read from; otherwise the loop retries with the newer value.
-                Completed onCompleted = c;
+                Completed onCompleted = completedHandlers;
                 Completed completed1;
                 do
                 {
                     completed1 = onCompleted;
                     Completed completed2 = (Completed)Delegate.Combine(completed1, value);
-                    onCompleted = System.Threading.Interlocked.CompareExchange<Completed>(ref c, completed2, completed1);
+                    onCompleted = System.Threading.Interlocked.CompareExchange<Completed>(ref completedHandlers, completed2, completed1);
                 }
                 while (onCompleted != completed1);
             }
             remove
             {
                 // Same compare-and-retry loop as add, so a concurrent add or remove is never lost.
-                Completed onStepCompleted = c;
+                Completed onCompleted = completedHandlers;
                 Completed completed1;
                 do
                 {
-                    completed1 = onStepCompleted;
+                    completed1 = onCompleted;
                     Completed completed2 = (Completed)Delegate.Remove(completed1, value);
-                    onStepCompleted = System.Threading.Interlocked.CompareExchange<Completed>(ref c, completed2, completed1);
+                    onCompleted = System.Threading.Interlocked.CompareExchange<Completed>(ref completedHandlers, completed2, completed1);
                 }
-                while (onStepCompleted != completed1);
+                while (onCompleted != completed1);
             }
         }
         #endregion
@@ -477,9 +477,9 @@ namespace CoolServerControl
             // value. If nothing was saved, it is Guid.Empty.
             ProgressBarGuid = getStrValFromHidden("ProgressBarGuid");
 
-            if (c != null)
+            if (completedHandlers != null)
             {
-                c(this, controlState.ProgressBarGUID);
+                completedHandlers(this, controlState.ProgressBarGUID);
             }
         }
 
