@@ -392,8 +392,7 @@ namespace CoolServerControl
         protected override void AddScriptReferences(IList<ScriptReference> scriptReferenceList)
         {
 
-            var reference1 = new ScriptReference("CoolServerControl.CoolProgressBar.CoolProgressBar.js", GetType().Assembly.FullName);
-            scriptReferenceList.Add(reference1);
+            scriptReferenceList.Add(new ScriptReference("CoolServerControl.CoolProgressBar.CoolProgressBar.js", GetType().Assembly.FullName));
 
         }
 

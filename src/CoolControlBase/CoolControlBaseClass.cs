@@ -33,18 +33,15 @@ namespace CoolServerControl.CoolControlBase
 
             // The common scripts are added before the subclass's own references, so the control
             // script loads after jQuery and can rely on it.
-            var reference1 = new ScriptReference("CoolServerControl.Js.common.jquery-1.9.1.min.js", GetType().Assembly.FullName);
-            list.Add(reference1);
+            list.Add(new ScriptReference("CoolServerControl.Js.common.jquery-1.9.1.min.js", GetType().Assembly.FullName));
 
-            var reference2 = new ScriptReference("CoolServerControl.Js.common.jquery-migrate-1.2.1.js", GetType().Assembly.FullName);
-            list.Add(reference2);
+            list.Add(new ScriptReference("CoolServerControl.Js.common.jquery-migrate-1.2.1.js", GetType().Assembly.FullName));
 
-            var reference3 = new ScriptReference("CoolServerControl.Js.common.date.js", GetType().Assembly.FullName);
-            list.Add(reference3);
+            list.Add(new ScriptReference("CoolServerControl.Js.common.date.js", GetType().Assembly.FullName));
                         
             AddScriptReferences(list);
 
-            return list.ToArray<ScriptReference>();
+            return list.ToArray();
         }
 
         protected override IEnumerable<ScriptDescriptor> GetScriptDescriptors()
