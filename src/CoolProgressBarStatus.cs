@@ -29,8 +29,7 @@ namespace CoolServerControl
         {
             get
             {
-                DateTime startTime = StartTime;
-                return DateTime.Now.Subtract(startTime);
+                return DateTime.Now.Subtract(StartTime);
             }
             set { }
         }
@@ -115,12 +114,12 @@ namespace CoolServerControl
             AddAttribute(doc, doc.DocumentElement, "processedCount", ProcessedCount.ToString());
                 if (!String.IsNullOrEmpty(MsgText))
                 {
-                    AddAttribute(doc, doc.DocumentElement, "text", MsgText.ToString());
+                    AddAttribute(doc, doc.DocumentElement, "text", MsgText);
                 }
 
             // Only the short time of day is sent, so the date part of StartTime is lost.
             AddAttribute(doc, doc.DocumentElement, "starttime", StartTime.ToShortTimeString());
-            AddAttribute(doc, doc.DocumentElement, "elapsedtime", ElapsedTimeStr.ToString());
+            AddAttribute(doc, doc.DocumentElement, "elapsedtime", ElapsedTimeStr);
             // MsgInJson is null for a status made with the parameterless constructor: it is written as "".
             AddAttribute(doc, doc.DocumentElement, "msgInJson", MsgInJson ?? "");
 
