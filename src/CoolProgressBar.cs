@@ -331,7 +331,7 @@ namespace CoolServerControl
         /// <summary>
         /// Customizable Template
         /// </summary>
-        [System.Web.UI.PersistenceMode(PersistenceMode.InnerProperty), System.Web.UI.TemplateContainer(typeof(TemplateControl))]
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateContainer(typeof(TemplateControl))]
         public ITemplate CustomizableTemplate
         {
             get { return customizableTemplate; }
@@ -409,11 +409,11 @@ namespace CoolServerControl
         /// <summary>
         /// Rewrite TagKey  used to set outter div tag.default is span
         /// </summary>
-        protected override System.Web.UI.HtmlTextWriterTag TagKey
+        protected override HtmlTextWriterTag TagKey
         {
             get
             {
-                return System.Web.UI.HtmlTextWriterTag.Span;
+                return HtmlTextWriterTag.Span;
             }
 
         }
@@ -489,7 +489,7 @@ namespace CoolServerControl
             // getStrValFromHidden reads it.
             if (!ChildControlsCreated)
             {
-                System.Web.UI.WebControls.Button btn = new System.Web.UI.WebControls.Button();
+                Button btn = new Button();
                 // Child IDs are derived from this control's ID. With no ID set they become
                 // "CompleteBtn", "Hidden" and "Div", and two such controls would clash.
                 btn.ID = this.ID + "CompleteBtn";
@@ -522,7 +522,7 @@ namespace CoolServerControl
               
                 // The handler is attached on every request that creates children, so a postback
                 // from the hidden button reaches btn_Click.
-                btn.Click += new EventHandler(btn_Click);
+                btn.Click += btn_Click;
                 
                 // The client script invokes this postback reference to fire the button click when
                 // the job completes.
